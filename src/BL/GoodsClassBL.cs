@@ -1,0 +1,12 @@
+using Quasalia.Storage.BO;
+using TSingSoft.WPFFrameworks;
+
+namespace Quasalia.Storage.BL
+{
+    /// <summary>
+    /// Tree-shaped goods class master data.
+    /// </summary>
+    public class GoodsClassBL : TreeBaseInfoBL<GoodsClass>, IGoodsClassBL
+    {
+    }
+}

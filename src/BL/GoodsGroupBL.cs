@@ -1,0 +1,16 @@
+using Forks.EnterpriseServices.DataForm;
+using Forks.EnterpriseServices.DomainObjects2;
+using Forks.EnterpriseServices.DomainObjects2.DQuery;
+using Quasalia.Storage.BO;
+using TSingSoft.WPFFrameworks;
+using TSingSoft.WebPluginFramework;
+
+namespace Quasalia.Storage.BL
+{
+    /// <summary>
+    /// Goods group master data using the standard base-info behaviour.
+    /// </summary>
+    public class GoodsGroupBL : BaseInfoBL<GoodsGroup>, IGoodsGroupBL
+    {
+    }
+}

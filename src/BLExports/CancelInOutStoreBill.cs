@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+
+using TSingSoft.WebPluginFramework;
+using TSingSoft.WebPluginFramework.BL;
+
+using Forks.EnterpriseServices;
+using Forks.EnterpriseServices.BusinessInterfaces;
+using Forks.EnterpriseServices.DomainObjects2.DQuery;
+using Forks.EnterpriseServices.SqlDoms;
+
+using Quasalia.UnitedInfos.BO;
+using Quasalia.Storage.BO;
+using Quasalia.UnitedInfos;
+using Quasalia.Storage.BL;
+
+namespace Quasalia.Storage.BLExports
+{
+    /// <summary>
+    /// 恢复InOutStoreBill的值
+    /// </summary>
+    [BLExport]
+    public class CancelInOutStoreBill : IBLMethod
+    {
+        #region IBLMethod 成员
+
+        public void Execute(TSingSoft.WebPluginFramework.BL.IBMContext context, DomainSpace space)
+        {
+            String billKey = (String)space["BillKey"];
+            var storageBillCommand = BIFactory.Create<IStorageBillCommandBL>(context);
+            storageBillCommand.CancelBillCommand(billKey);
+        }
+
+        public IEnumerable<IBLValidator> Validators
+        {
+            get
+            {
+                return Forks.Utils.Collections.EnumerableUtil.Null<IBLValidator>();
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,40 @@
+using System.Collections.Generic;
+
+using TSingSoft.WebPluginFramework;
+using TSingSoft.WebPluginFramework.BL;
+
+using Forks.EnterpriseServices;
+using Forks.EnterpriseServices.BusinessInterfaces;
+using Forks.EnterpriseServices.DomainObjects2.DQuery;
+using Forks.EnterpriseServices.SqlDoms;
+
+using Quasalia.UnitedInfos.BO;
+using Quasalia.Storage.BO;
+using Quasalia.UnitedInfos;
+using Quasalia.Storage.BL;
+
+namespace Quasalia.Storage.BLExports
+{
+    /// <summary>
+    /// 根据出入库记录重新生产明细表
+    /// </summary>
+    public class ReCreateStoreDetail : IBLMethod
+    {
+        #region IBLMethod 成员
+
+        public void Execute(TSingSoft.WebPluginFramework.BL.IBMContext context, DomainSpace space)
+        {
+            var storageBillCommand = BIFactory.Create<IStorageBillCommandBL>(context);
+            storageBillCommand.ReCreateStoreDetailCommand();
+        }
+
+        public IEnumerable<IBLValidator> Validators
+        {
+            get
+            {
+                return Forks.Utils.Collections.EnumerableUtil.Null<IBLValidator>();
+            }
+        }
+        #endregion
+    }
+}

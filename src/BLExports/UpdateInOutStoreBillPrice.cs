@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+
+using TSingSoft.WebPluginFramework;
+using TSingSoft.WebPluginFramework.BL;
+
+using Forks.EnterpriseServices;
+using Forks.EnterpriseServices.BusinessInterfaces;
+using Forks.EnterpriseServices.DomainObjects2.DQuery;
+using Forks.EnterpriseServices.SqlDoms;
+
+using Quasalia.UnitedInfos.BO;
+using Quasalia.Storage.BO;
+using Quasalia.UnitedInfos;
+using Quasalia.Storage.BL;
+
+namespace Quasalia.Storage.BLExports
+{
+	/// <summary>
+    /// 更新某张单据的库存价格
+	/// </summary>
+    [BLExport]
+    public class UpdateInOutStoreBillPrice : IBLMethod
+	{
+		#region IBLMethod 成员
+
+		public void Execute(TSingSoft.WebPluginFramework.BL.IBMContext context, DomainSpace space)
+		{
+            UnitedInOutStoreBill unitedBill = (UnitedInOutStoreBill)space["UnitedBill"];
+
+            var storageBillCommand = BIFactory.Create<IStorageBillCommandBL>(context);
+            storageBillCommand.UpdateInOutStoreBillPriceCommand(unitedBill);
+		}
+
+		public IEnumerable<IBLValidator> Validators
+		{
+			get
+			{
+				return Forks.Utils.Collections.EnumerableUtil.Null<IBLValidator>();
+			}
+        }
+        #endregion
+	}
+}

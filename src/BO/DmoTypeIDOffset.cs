@@ -1,0 +1,14 @@
+using Forks.EnterpriseServices.DomainObjects2;
+using FendaVan.SearcherFramework.BO;
+
+
+namespace Quasalia.Storage.BO
+{
+    /// <summary>
+    /// Per-module offsets for DMO type IDs.
+    /// </summary>
+    public static class DmoTypeIDOffset
+    {
+        public const byte StockTake = 1;
+    }
+}
