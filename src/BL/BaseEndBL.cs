@@ -6,8 +6,8 @@ using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices.DomainObjects2.DQuery;
 using Forks.EnterpriseServices.SqlDoms;
 using Forks.Utils;
-using TSingSoft.WebPluginFramework;
-using TSingSoft.WPFFrameworks;
+using FendaVan.WebPluginFramework;
+using FendaVan.WPFFrameworks;
 using Quasalia.Storage.BO;
 using System.Linq;
 

@@ -1,5 +1,5 @@
 using Quasalia.Storage.BO;
-using TSingSoft.WPFFrameworks;
+using FendaVan.WPFFrameworks;
 
 namespace Quasalia.Storage.BL
 {

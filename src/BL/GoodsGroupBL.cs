@@ -2,8 +2,8 @@ using Forks.EnterpriseServices.DataForm;
 using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices.DomainObjects2.DQuery;
 using Quasalia.Storage.BO;
-using TSingSoft.WPFFrameworks;
-using TSingSoft.WebPluginFramework;
+using FendaVan.WPFFrameworks;
+using FendaVan.WebPluginFramework;
 
 namespace Quasalia.Storage.BL
 {

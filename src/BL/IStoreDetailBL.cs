@@ -1,7 +1,6 @@
 using System.Collections;
 
 using FendaVan.WPFFrameworks;
-using FendaVan.SearcherFramework.BL;
 
 using Quasalia.Storage.BO;
 using Forks.EnterpriseServices.BusinessInterfaces;

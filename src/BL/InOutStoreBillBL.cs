@@ -1,12 +1,11 @@
 using Forks.Utils;
 using Forks.EnterpriseServices.BusinessInterfaces;
 using Forks.EnterpriseServices.DataForm;
-using Forks.EnterpriseServices.DataForm.Criterias;
 using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices.DomainObjects2.DQuery;
 using Forks.EnterpriseServices.SqlDoms;
 using Quasalia.Storage.BO;
-using TSingSoft.WebPluginFramework;
+using FendaVan.WebPluginFramework;
 
 namespace Quasalia.Storage.BL
 {

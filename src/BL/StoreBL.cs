@@ -3,7 +3,6 @@ using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.BusinessInterfaces;
 using Forks.Utils;
-using Forks.EnterpriseServices.DomainObjects2.Session;
 using FendaVan.WPFFrameworks;
 using FendaVan.WebPluginFramework;
 

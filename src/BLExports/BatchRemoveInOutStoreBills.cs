@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using TSingSoft.WebPluginFramework;
-using TSingSoft.WebPluginFramework.BL;
+using FendaVan.WebPluginFramework;
+using FendaVan.WebPluginFramework.BL;
 
 using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.BusinessInterfaces;
@@ -21,7 +21,7 @@ namespace Quasalia.Storage.BLExports
     {
         #region IBLMethod 成员
 
-        public void Execute(TSingSoft.WebPluginFramework.BL.IBMContext context, DomainSpace space)
+        public void Execute(FendaVan.WebPluginFramework.BL.IBMContext context, DomainSpace space)
         {
             short dmoType = (short)space["DmoType"];
             long? minBillID = (long?)space["MinBillID"];

@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using TSingSoft.WebPluginFramework;
-using TSingSoft.WebPluginFramework.BL;
+using FendaVan.WebPluginFramework;
+using FendaVan.WebPluginFramework.BL;
 
 using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.BusinessInterfaces;
@@ -13,7 +13,7 @@ using Forks.EnterpriseServices.SqlDoms;
 using Quasalia.UnitedInfos.BO;
 using Quasalia.UnitedInfos;
 using Quasalia.Storage.BO;
-using TSingSoft.WPFFrameworks;
+using FendaVan.WPFFrameworks;
 using Forks.EnterpriseServices.DomainObjects2;
 
 namespace Quasalia.Storage.BLExports
@@ -23,7 +23,7 @@ namespace Quasalia.Storage.BLExports
     {
         #region IBLMethod 成员
 
-        public void Execute(TSingSoft.WebPluginFramework.BL.IBMContext context, DomainSpace space)
+        public void Execute(FendaVan.WebPluginFramework.BL.IBMContext context, DomainSpace space)
         {
             long id = 0;
             if (space.ContainsKey("ID"))

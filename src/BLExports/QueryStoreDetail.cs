@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using TSingSoft.WebPluginFramework;
-using TSingSoft.WebPluginFramework.BL;
+using FendaVan.WebPluginFramework;
+using FendaVan.WebPluginFramework.BL;
 
 using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.BusinessInterfaces;
@@ -14,7 +14,7 @@ using Forks.EnterpriseServices.SqlDoms;
 using Quasalia.UnitedInfos.BO;
 using Quasalia.Storage.BO;
 using Quasalia.UnitedInfos;
-using TSingSoft.WPFFrameworks;
+using FendaVan.WPFFrameworks;
 
 namespace Quasalia.Storage.BLExports
 {
@@ -27,7 +27,7 @@ namespace Quasalia.Storage.BLExports
     {
         #region IBLMethod 成员
 
-        public void Execute(TSingSoft.WebPluginFramework.BL.IBMContext context, DomainSpace space)
+        public void Execute(FendaVan.WebPluginFramework.BL.IBMContext context, DomainSpace space)
         {
             DmoQuery query = new DmoQuery(typeof(StoreDetail));
 
@@ -80,8 +80,8 @@ namespace Quasalia.Storage.BLExports
             if (!space.ContainsKey("NotOrganizationAuthorising") || 
                 !space.As<bool>("NotOrganizationAuthorising"))
             {
-                TSingSoft.Web.Pages.Utils.AuthorizeUtil.AddOrganizationAuthorising(query, "Goods_Organization_ID");
-                TSingSoft.Web.Pages.Utils.AuthorizeUtil.AddOrganizationAuthorising(query, "Store_Organization_ID");
+                FendaVan.Web.Pages.Utils.AuthorizeUtil.AddOrganizationAuthorising(query, "Goods_Organization_ID");
+                FendaVan.Web.Pages.Utils.AuthorizeUtil.AddOrganizationAuthorising(query, "Store_Organization_ID");
             }
             
 

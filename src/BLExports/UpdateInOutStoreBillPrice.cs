@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
-using TSingSoft.WebPluginFramework;
-using TSingSoft.WebPluginFramework.BL;
+using FendaVan.WebPluginFramework;
+using FendaVan.WebPluginFramework.BL;
 
 using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.BusinessInterfaces;
@@ -23,7 +23,7 @@ namespace Quasalia.Storage.BLExports
 	{
 		#region IBLMethod 成员
 
-		public void Execute(TSingSoft.WebPluginFramework.BL.IBMContext context, DomainSpace space)
+		public void Execute(FendaVan.WebPluginFramework.BL.IBMContext context, DomainSpace space)
 		{
             UnitedInOutStoreBill unitedBill = (UnitedInOutStoreBill)space["UnitedBill"];
 

@@ -1,5 +1,4 @@
 using Forks.EnterpriseServices.DomainObjects2;
-using FendaVan.SearcherFramework.BO;
 
 
 namespace Quasalia.Storage.BO

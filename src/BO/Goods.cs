@@ -2,12 +2,10 @@ using System;
 using Forks.Utils;
 using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.DataForm;
-using Forks.EnterpriseServices.DomainObjects;
 using Forks.EnterpriseServices.DomainObjects2;
 using FendaVan.WPFFrameworks;
 using FendaVan.WPFFrameworks.Utils;
 using Quasalia.Storage.BL;
-using FendaVan.WPFFrameworks.Security;
 using FendaVan.WebPluginFramework;
 
 namespace Quasalia.Storage.BO

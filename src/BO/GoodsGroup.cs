@@ -2,11 +2,9 @@ using System;
 using Forks.Utils;
 using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.DataForm;
-using Forks.EnterpriseServices.DomainObjects;
 using Forks.EnterpriseServices.DomainObjects2;
 using FendaVan.WPFFrameworks;
 using FendaVan.WPFFrameworks.Utils;
-using FendaVan.WPFFrameworks.Security;
 using FendaVan.WebPluginFramework;
 
 namespace Quasalia.Storage.BO

@@ -1,4 +1,3 @@
-using Forks.EnterpriseServices.DomainObjects;
 using Forks.EnterpriseServices.DomainObjects2;
 using System;
 using System.Data;

@@ -4,7 +4,6 @@ using Forks.EnterpriseServices;
 using Forks.EnterpriseServices.DataDictionary;
 using Forks.EnterpriseServices.DataForm;
 using Forks.EnterpriseServices.DomainObjects2;
-using Quasalia.Storage.BO.DataForms;
 using FendaVan.WPFFrameworks;
 using Quasalia.UnitedInfos;
 using Quasalia.UnitedInfos.BO;

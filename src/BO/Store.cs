@@ -5,7 +5,6 @@ using Forks.EnterpriseServices.DataDictionary;
 using Forks.EnterpriseServices;
 using Quasalia.Storage.BL;
 using Forks.EnterpriseServices.DataForm;
-using Quasalia.Storage.BO.DataForms;
 using FendaVan.WebPluginFramework;
 using FendaVan.WPFFrameworks;
 

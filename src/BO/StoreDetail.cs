@@ -3,7 +3,6 @@ using Forks.EnterpriseServices.DomainObjects2;
 using Forks.EnterpriseServices.DataForm;
 using Forks.Utils;
 using Forks.EnterpriseServices;
-using Quasalia.Storage.BO.DataForms;
 using FendaVan.WPFFrameworks;
 
 namespace Quasalia.Storage.BO
