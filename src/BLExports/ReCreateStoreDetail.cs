@@ -18,6 +18,7 @@ namespace Quasalia.Storage.BLExports
     /// <summary>
     /// 根据出入库记录重新生产明细表
     /// </summary>
+    [BLExport]
     public class ReCreateStoreDetail : IBLMethod
     {
         #region IBLMethod 成员

@@ -153,6 +153,9 @@ namespace Quasalia.Storage.TimerTasks
                 case "AccountingUnitEndCancel":
                     executor = new AccountingUnitEndCancelCommandExecutor();
                     break;
+                case "UpdateInOutStoreBillPrice":
+                    executor = new UpdateInOutStoreBillPriceCommandExecutor();
+                    break;
                 default:
                      // An unknown command throws and is never deleted, so it blocks every later
                      // command on each tick.
