@@ -79,6 +79,8 @@ namespace Forks.EnterpriseServices.DomainObjects2
             // getdate() and OBJECT_ID() stand in for SQL Server's in the given SQL.
             mConnection.CreateFunction("getdate", () => DateTime.Now);
             mConnection.CreateFunction("OBJECT_ID", (string name) => name == null ? null : name.Trim('[', ']'));
+            // SUM adds decimals exactly, as SQL Server does, where SQLite's would add doubles.
+            mConnection.CreateAggregate("SUM", (decimal?)null, (decimal? sum, decimal? value) => value == null ? sum : (sum ?? 0) + value, sum => (double?)sum);
             Run("PRAGMA journal_mode=WAL; PRAGMA busy_timeout=60000;", null);
         }
 
