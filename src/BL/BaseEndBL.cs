@@ -327,6 +327,15 @@ where TDmo : BaseEnd, new()
                 );
 
 
+            // Incoming quantity is negated for reverse-cost out-bills, so a purchase return of 4
+            // contributes -4 to the incoming sum and its amount is taken off the incoming amount.
+            IDQExpression inStoreNumber = DQExpression.LogicCase(
+                        DQCondition.EQ(billSourceAlias, "InStore", true),
+                        DQExpression.Field("Number"),
+                        DQExpression.Multiply(
+                            DQExpression.Field("Number"),
+                            DQExpression.Value(-1)));
+
             // Column 1 is the incoming quantity and column 2 the incoming amount. Rows outside the
             // condition add NULL, which SUM skips.
             query.Columns.Add(
@@ -334,7 +343,7 @@ where TDmo : BaseEnd, new()
                 DQExpression.Sum(
                     DQExpression.LogicCase(
                         inStoreCondition,
-                        DQExpression.Field("Number"),
+                        inStoreNumber,
                         DQExpression.NULL
                         )
                 )
@@ -348,7 +357,7 @@ where TDmo : BaseEnd, new()
                         inStoreCondition,
                         DQExpression.Multiply(
                             DQExpression.Field("Price"),
-                            DQExpression.Field("Number")),
+                            inStoreNumber),
                         DQExpression.NULL
                         )
                 )
