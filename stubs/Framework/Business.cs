@@ -75,13 +75,11 @@ namespace Forks.EnterpriseServices.BusinessInterfaces
 
     public static class BIFactory
     {
-        public static I Create<I>(IDmoContext context) { return Create<I>(context.Session); }
+        public static I Create<I>(IDmoContext context) { return (I)Create(typeof(I), context.Session); }
 
-        public static I Create<I>(BCWrapClassType wrapType, BusinessClass owner) { return Create<I>(owner.Session); }
+        public static I Create<I>(BCWrapClassType wrapType, BusinessClass owner) { return (I)Create(typeof(I), owner.Session); }
 
-        /// <summary>Makes the class named in I's [BusinessInterface] on the session.</summary>
-        public static I Create<I>(IDmoSession session) { return (I)Create(typeof(I), session); }
-
+        /// <summary>Makes the class named in the interface's [BusinessInterface] on the session.</summary>
         public static object Create(Type interfaceType, IDmoSession session)
         {
             var attr = interfaceType.GetCustomAttribute<BusinessInterfaceAttribute>();

@@ -52,8 +52,6 @@ namespace Forks.Utils
 
         public void Error(string message) { Write("ERROR", mName, message); }
 
-        public void Info(string message) { Write("INFO", mName, message); }
-
         internal static void Write(string level, string name, string message)
         {
             Console.Error.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1} [{2}] {3}", DateTime.Now, level, name, message);

@@ -239,7 +239,7 @@ namespace FendaVan.WPFFrameworks
             get { return ConfigurationUtil.GetSetting(typeof(StorageUtil).FullName + ".SystemName") ?? "WPF"; }
         }
 
-        public static string GetBillKey(short dmoType, long billID, bool inStore)
+        private static string GetBillKey(short dmoType, long billID, bool inStore)
         {
             return string.Format("{0}_{1}_{2}_{3}", SystemName, dmoType, billID, inStore ? "In" : "Out");
         }
