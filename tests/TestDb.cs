@@ -41,9 +41,9 @@ namespace Quasalia.Storage.Tests
 
         public void Tx(Action<IDmoSession> work) { Tx(s => { work(s); return 0; }); }
 
-        public void BL<I>(Action<I> work) { Tx(s => work(BIFactory.Create<I>(s))); }
+        public void BL<I>(Action<I> work) { Tx(s => work((I)BIFactory.Create(typeof(I), s))); }
 
-        public T BL<I, T>(Func<I, T> work) { return Tx(s => work(BIFactory.Create<I>(s))); }
+        public T BL<I, T>(Func<I, T> work) { return Tx(s => work((I)BIFactory.Create(typeof(I), s))); }
 
         public DomainSpace Export(string name, params object[] keyValues)
         {
