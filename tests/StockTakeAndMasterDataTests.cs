@@ -52,6 +52,9 @@ namespace Quasalia.Storage.Tests
                 Assert.Equal(11m, db.Balance(s[0], s[1]));
                 Assert.Equal(4m, db.Balance(s[0], s[2]));
                 Assert.Equal("WPF_3777_" + take.ID + "_In", Assert.Single(TakeBills(db)).BillKey);
+                Assert.Contains("已审核", Assert.ThrowsAny<Exception>(() => db.BL<IStockTakeBL>(bl => bl.Check(take.ID))).Message);
+                db.RunTimer();
+                Assert.Equal(11m, db.Balance(s[0], s[1]));
             }
         }
 

@@ -198,7 +198,7 @@ namespace FendaVan.WPFFrameworks
         }
     }
 
-    /// <summary>Check and UnCheck run doCheck and doUnCheck, which set the bill's state.</summary>
+    /// <summary>Check and UnCheck run doCheck and doUnCheck, which set the bill's state; Check refuses a checked bill.</summary>
     public class BillBL<T> : EntityBL<T>, IBillBL<T> where T : Bill
     {
         public void Check(long id)
@@ -206,6 +206,8 @@ namespace FendaVan.WPFFrameworks
             var dmo = Load(id);
             if (dmo == null)
                 throw new Exception(string.Format("ID为{0}的{1}不存在", id, mDFInfo.LogicName));
+            if (dmo.BillState == BillState.Checked)
+                throw new Exception(string.Format("ID为{0}的{1}已审核", id, mDFInfo.LogicName));
             doCheck(dmo);
         }
 
