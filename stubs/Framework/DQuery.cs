@@ -263,8 +263,6 @@ namespace Forks.EnterpriseServices.DomainObjects2.DQuery
             return new CompareCondition(Field(leftAlias, leftField), "=", Field(rightAlias, rightField));
         }
 
-        public static new DQCondition EQ(IDQExpression left, IDQExpression right) { return new CompareCondition(left, "=", right); }
-
         public static DQCondition InEQ(string field, object value) { return Compare(null, field, "<>", value); }
 
         public static DQCondition GreaterThan(string field, object value) { return Compare(null, field, ">", value); }
