@@ -142,6 +142,16 @@ namespace Quasalia.Storage.Tests
                 Assert.Single(db.List<InOutStoreBillObject>());
                 bill = db.BL<IInOutStoreBillBL, InOutStoreBill>(bl => bl.Load("ERP-1"));
                 Assert.Equal(new decimal?[] { 3m, 4m }, bill.Details.Select(d => d.Price?.Value));
+
+                // An update queued behind its bill's cancel drops its snapshot; a failing command holds up no other.
+                db.Post(TestDb.Bill("ERP-2", true, "2026-01-11", 101, 201, 7, 1m));
+                db.Tx(s => s.Insert(new StorageBillCommand { Command = "Unknown", BillKey = "" }));
+                db.Export("CancelInOutStoreBill", "BillKey", "ERP-2");
+                db.Export("UpdateInOutStoreBillPrice", "UnitedBill", TestDb.Bill("ERP-2", true, "2026-01-11", 101, 201, 7, 5m));
+                db.Post(TestDb.Bill("ERP-3", true, "2026-01-12", 101, 201, 2, 1m));
+                Assert.Equal(17m, db.List<StoreDetail>().Single().Number.Value);
+                Assert.Equal("ERP-1", Assert.Single(db.List<InOutStoreBillObject>()).BillKey);
+                Assert.Equal("Unknown", Assert.Single(db.List<StorageBillCommand>()).Command);
             }
         }
 

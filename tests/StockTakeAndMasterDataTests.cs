@@ -103,7 +103,9 @@ namespace Quasalia.Storage.Tests
             using (var db = new TestDb())
             {
                 var s = Stock(db);
-                var take = Checked(db, Take(s[0], true, s[1], 15));
+                var take = Take(s[0], true, s[1], 15);
+                take.Details[0].SecondTakeNumber = 5m;
+                take = Checked(db, take);
                 Assert.Equal(18m, db.Balance(s[0], s[1]));
                 take.Details[0].Number = 7m;
                 db.BL<IStockTakeBL>(bl => { bl.Update(take); ((IStorageInOutStoreBillBL)bl).UnitedStorageAutoFix(take.ID); });
@@ -118,6 +120,12 @@ namespace Quasalia.Storage.Tests
                 Assert.Null(take.Details[0].Number);
                 Assert.Equal(13m, db.Balance(s[0], s[1]));
                 Assert.Empty(TakeBills(db));
+
+                // The second count is cleared before checking again: no second difference is posted.
+                take.Details[0].SecondTakeNumber = null;
+                db.BL<IStockTakeBL>(bl => { bl.Update(take); bl.Check(take.ID); });
+                db.RunTimer();
+                Assert.Null(Assert.Single(Assert.Single(TakeBills(db)).Details).SecondNumber);
             }
         }
 

@@ -26,6 +26,8 @@ where TDmo : BaseEnd, new()
         /// </summary>
         public static volatile bool IsCreatingEnd;
 
+        private static readonly object CreatingEndLock = new object();
+
         private static readonly Type EndTargetType;
 
         /// <summary>
@@ -174,12 +176,15 @@ where TDmo : BaseEnd, new()
         /// </summary>
         public void CreateEnds(IList<long> endTargetIDs, DateTime endDate)
         {
-            if (IsCreatingEnd)
-                throw new Exception(string.Format("其他用户正在创建{0}", EndTargetLogicName));
+            // The test and the set are one step, so two requests cannot both pass.
+            lock (CreatingEndLock)
+            {
+                if (IsCreatingEnd)
+                    throw new Exception(string.Format("其他用户正在创建{0}", EndTargetLogicName));
+                IsCreatingEnd = true;
+            }
             try
             {
-                IsCreatingEnd = true;
-
                 // Pending stock commands would change balances after they are summed, so closing
                 // waits until the queue is empty.
                 if (ExistsStorageBillCommand(Session))

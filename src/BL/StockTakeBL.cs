@@ -113,11 +113,15 @@ namespace Quasalia.Storage.BL
                 // loss negative; for example, a count of 8 against 10 on hand gives -2. A null
                 // count or a null stock figure counts as 0.
                 detail.Number = (detail.TakeNumber ?? 0) - (detail.StoreNumber ?? 0);
-                // SecondNumber is only set when either second quantity exists. Otherwise it keeps
-                // its previous value.
+                // SecondNumber is only set when either second quantity exists. Otherwise it is
+                // cleared, so a difference from an earlier approval is not posted again.
                 if(detail.SecondTakeNumber != null || detail.SecondStoreNumber != null)
                 {
                     detail.SecondNumber = (detail.SecondTakeNumber ?? 0) - (detail.SecondStoreNumber ?? 0);
+                }
+                else
+                {
+                    detail.SecondNumber = null;
                 }
             }
             // The differences are computed before base.doCheck and Session.Go, so the posted

@@ -23,7 +23,7 @@ namespace Quasalia.Storage.BO
         /// <summary>
         /// Flagged as an indexed column together with Store_ID.
         /// </summary>
-        [DbColumn(Index = IndexType.Unique)]
+        [DbColumn(Index = IndexType.Normal)]
         public string BillKey { get; set; }
 
 
@@ -38,7 +38,7 @@ namespace Quasalia.Storage.BO
         /// 仓库
         /// </summary>
         [LogicName("仓库")]
-        [DbColumn(Index = IndexType.Unique)]
+        [DbColumn(Index = IndexType.Normal)]
         public long Store_ID { get; set; }
 
         /// <summary>

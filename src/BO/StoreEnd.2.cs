@@ -15,13 +15,13 @@ namespace Quasalia.Storage.BO
     public class StoreEnd : BaseEnd
     {
         /// <summary>
-        /// The unique index on Store_ID allows at most one closing row per warehouse.
+        /// Indexed, not unique: a warehouse has one closing row for each period.
         /// </summary>
         private long mStore_ID;
 
         [DFPrompt("仓库")]
         [LogicName("仓库ID")]
-        [DbColumn(AllowNull = false, Index = IndexType.Unique)]
+        [DbColumn(AllowNull = false, Index = IndexType.Normal)]
         public long Store_ID
         {
             get { return mStore_ID; }

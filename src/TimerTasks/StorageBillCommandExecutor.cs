@@ -36,8 +36,8 @@ namespace Quasalia.Storage.TimerTasks
             DQGroupCondition where = (DQGroupCondition)query.Where;
             where.Conditions.Add(DQCondition.EQ("Store_ID", inOutDetail.Store_ID));
             where.Conditions.Add(DQCondition.EQ("Goods_ID", inOutDetail.Goods_ID));
-            where.Conditions.Add(DQCondition.EQ("CargoSpace", inOutDetail.CargoSpace));
-            where.Conditions.Add(DQCondition.EQ("Batch", inOutDetail.Batch));
+            where.Conditions.Add(DQCondition.EQ("CargoSpace", inOutDetail.CargoSpace ?? string.Empty));
+            where.Conditions.Add(DQCondition.EQ("Batch", inOutDetail.Batch ?? string.Empty));
             // A null production date needs IS NULL, because an equality test never matches null.
             if (inOutDetail.ProductionDate == null)
             {
@@ -53,8 +53,8 @@ namespace Quasalia.Storage.TimerTasks
                 StoreDetail storeDetail = new StoreDetail();
                 storeDetail.Store_ID = inOutDetail.Store_ID;
                 storeDetail.Goods_ID = inOutDetail.Goods_ID;
-                storeDetail.CargoSpace = inOutDetail.CargoSpace;
-                storeDetail.Batch = inOutDetail.Batch;
+                storeDetail.CargoSpace = inOutDetail.CargoSpace ?? string.Empty;
+                storeDetail.Batch = inOutDetail.Batch ?? string.Empty;
                 storeDetail.ProductionDate = inOutDetail.ProductionDate;
                 storeDetail.Number = number;
                 storeDetail.UpdateTime = BLContext.Now;

@@ -108,14 +108,21 @@ namespace Quasalia.Storage.TimerTasks
             }
             
             // Each command runs in its own transaction, so a failure rolls back only that command.
-            // The exception then leaves the loop, and the remaining commands wait for the next
-            // tick.
+            // The failure is logged, the command stays queued for the next tick, and the remaining
+            // commands still run.
             foreach (StorageBillCommand command in commands)
             {
-                using (Forks.EnterpriseServices.BusinessInterfaces.TransactionContext context = new Forks.EnterpriseServices.BusinessInterfaces.TransactionContext())
+                try
                 {
-                    doCommand(command, context.Session);
-                    context.Commit();
+                    using (Forks.EnterpriseServices.BusinessInterfaces.TransactionContext context = new Forks.EnterpriseServices.BusinessInterfaces.TransactionContext())
+                    {
+                        doCommand(command, context.Session);
+                        context.Commit();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    mLogger.Error(command.Command + " " + command.BillKey + ": " + ex.Message + "\r\n" + ex.StackTrace);
                 }
             }
         }
@@ -157,8 +164,8 @@ namespace Quasalia.Storage.TimerTasks
                     executor = new UpdateInOutStoreBillPriceCommandExecutor();
                     break;
                 default:
-                     // An unknown command throws and is never deleted, so it blocks every later
-                     // command on each tick.
+                     // An unknown command throws and is never deleted; it is logged on each tick
+                     // while later commands still run.
                      throw new Exception(String.Format("不可识别的命令:{0}", command.Command));
             }
 

@@ -36,6 +36,12 @@ namespace Quasalia.Storage.TimerTasks
 
             IInOutStoreBillBL inoutstoreBL = BIFactory.Create<IInOutStoreBillBL>(new TransactionContext(session));
             InOutStoreBill StoreBill = inoutstoreBL.Load(billKey);
+            // A bill removed since the snapshot was queued has no prices to update.
+            if (StoreBill == null)
+            {
+                session.Delete(billObject);
+                return;
+            }
             // Lines are matched by index, so differing counts abort the update and the snapshot is
             // kept.
             if (bill.Details.Count != StoreBill.Details.Count)
