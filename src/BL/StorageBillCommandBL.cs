@@ -139,7 +139,7 @@ namespace Quasalia.Storage.BL
             CheckAllowNegativeStorage(bill, false);
             var command = new StorageBillCommand();
             command.BillKey = billID;
-            command.Command = "Insert";
+            command.Command = StorageBillCommand.InsertBillCommand;
             this.Session.AddNew(command);
             TouchTimer();
         }
@@ -200,7 +200,7 @@ namespace Quasalia.Storage.BL
             CheckAllowNegativeStorage(bill, true);
             var command = new StorageBillCommand();
             command.BillKey = billKey;
-            command.Command = "Cancel";
+            command.Command = StorageBillCommand.CancelBillCommand;
             this.Session.AddNew(command);
             TouchTimer();
         }
@@ -212,7 +212,7 @@ namespace Quasalia.Storage.BL
         {
             var command = new StorageBillCommand();
             command.BillKey = string.Empty;
-            command.Command = "ReCreateStoreDetail";
+            command.Command = StorageBillCommand.ReCreateStoreDetailCommand;
             this.Session.AddNew(command);
             TouchTimer();
             LogHelper.LogSuccess(this.Session, "重建库存", 0, string.Empty);
@@ -290,7 +290,7 @@ namespace Quasalia.Storage.BL
             this.CheckNoStoreEnd(this.Session);
             var command = new StorageBillCommand()
             {
-                Command = "BatchRemoveCommand"
+                Command = StorageBillCommand.BatchRemoveCommand
             };
             command.BillKey = string.Format("{0}|{1}|{2}|{3}",
                     system, dmoType, minBillID, maxBillID);
@@ -304,7 +304,7 @@ namespace Quasalia.Storage.BL
         {
             var command = new StorageBillCommand()
             {
-                 Command = "StoreEnd",
+                 Command = StorageBillCommand.StoreEndCommand,
                  BillKey = storeEndID.ToString(),
             };
             this.Session.AddNew(command);
@@ -322,7 +322,7 @@ namespace Quasalia.Storage.BL
             string billKey = string.Format("{0}|{1:yyyy-MM-dd}|{2:yyyy-MM-dd}", store_ID, startDate, endDate);
             var command = new StorageBillCommand()
             {
-                Command = "StoreEndCancel",
+                Command = StorageBillCommand.StoreEndCancelCommand,
                 BillKey = billKey,
             };
             this.Session.AddNew(command);
@@ -359,7 +359,7 @@ namespace Quasalia.Storage.BL
         {
             var command = new StorageBillCommand()
             {
-                Command = "AccountingUnitEnd",
+                Command = StorageBillCommand.AccountingUnitEndCommand,
                 BillKey = storeEndID.ToString(),
             };
             this.Session.AddNew(command);
@@ -375,7 +375,7 @@ namespace Quasalia.Storage.BL
                 store_ID, startDate, endDate);
             var command = new StorageBillCommand()
             {
-                Command = "AccountingUnitEndCancel",
+                Command = StorageBillCommand.AccountingUnitEndCancelCommand,
                 BillKey = billKey,
             };
             this.Session.AddNew(command);
@@ -402,7 +402,7 @@ namespace Quasalia.Storage.BL
             this.AddBillObject(bill, this.Session);
             var command = new StorageBillCommand();
             command.BillKey = billID;
-            command.Command = "UpdateInOutStoreBillPrice";
+            command.Command = StorageBillCommand.UpdateInOutStoreBillPriceCommand;
             this.Session.AddNew(command);
             TouchTimer();
         }

@@ -11,7 +11,7 @@ namespace Quasalia.Storage.BO
 
 	[Forks.EnterpriseServices.DataForm.DFClassAttribute]
     [System.Serializable]
-	[Forks.EnterpriseServices.DomainObjects2.DmoTypeIDAttribute(3776, 1)]
+	[Forks.EnterpriseServices.DomainObjects2.DmoTypeIDAttribute(3776, DmoTypeIDOffset.StockTake)]
 	[Forks.EnterpriseServices.LogicNameAttribute("库存盘点单")]
 	[FendaVan.WPFFrameworks.StorageInOutStoreBillAttribute]
 	public class StockTake :FendaVan.WPFFrameworks.BillWithAccountingUnit

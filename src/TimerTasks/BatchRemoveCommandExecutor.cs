@@ -53,7 +53,7 @@ delete Storage_InOutStoreBill where Storage_InOutStoreBill.DmoType=@DmoType and 
             // Bulk SQL deletes skip the per-line balance updates, so all stock balances are
             // rebuilt afterwards.
             ReCreateStoreDetailCommandExecutor executor = new ReCreateStoreDetailCommandExecutor();
-            executor.Execute(new BO.StorageBillCommand() { Command = "ReCreateStoreDetail" }, session);
+            executor.Execute(new BO.StorageBillCommand() { Command = BO.StorageBillCommand.ReCreateStoreDetailCommand }, session);
 
         }
     }

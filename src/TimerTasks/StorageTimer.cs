@@ -136,31 +136,31 @@ namespace Quasalia.Storage.TimerTasks
 
             switch (command.Command)
             {
-                case "ReCreateStoreDetail":
+                case StorageBillCommand.ReCreateStoreDetailCommand:
                     executor = new ReCreateStoreDetailCommandExecutor();
                     break;
-                case "BatchRemoveCommand":
+                case StorageBillCommand.BatchRemoveCommand:
                     executor = new BatchRemoveCommandExecutor();
                     break;
-                case "Insert":
+                case StorageBillCommand.InsertBillCommand:
                     executor = new InsertBillCommandExecutor();
                     break;
-                case "Cancel":
+                case StorageBillCommand.CancelBillCommand:
                     executor = new CancelBillCommandExecutor();
                     break;
-                case "StoreEnd":
+                case StorageBillCommand.StoreEndCommand:
                     executor = new StoreEndCommandExecutor();
                     break;
-                case "StoreEndCancel":
+                case StorageBillCommand.StoreEndCancelCommand:
                     executor = new StoreEndCancelCommandExecutor();
                     break;
-                case "AccountingUnitEnd":
+                case StorageBillCommand.AccountingUnitEndCommand:
                     executor = new AccountingUnitEndCommandExecutor();
                     break;
-                case "AccountingUnitEndCancel":
+                case StorageBillCommand.AccountingUnitEndCancelCommand:
                     executor = new AccountingUnitEndCancelCommandExecutor();
                     break;
-                case "UpdateInOutStoreBillPrice":
+                case StorageBillCommand.UpdateInOutStoreBillPriceCommand:
                     executor = new UpdateInOutStoreBillPriceCommandExecutor();
                     break;
                 default:
