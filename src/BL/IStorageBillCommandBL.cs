@@ -23,8 +23,8 @@ namespace Quasalia.Storage.BL
         /// </summary>
         void StoreEndCancelCommand(long? store_ID, DateTime? startDate, DateTime? endDate);
 
-        void AccountingUnitEndCommand(long storeEndID);
-        void AccountingUnitEndCancelCommand(long store_ID, DateTime? startDate, DateTime? endDate);
+        void AccountingUnitEndCommand(long accountingUnitEndID);
+        void AccountingUnitEndCancelCommand(long accountingUnit_ID, DateTime? startDate, DateTime? endDate);
 
         void UpdateInOutStoreBillPriceCommand(UnitedInOutStoreBill unitedBill);
     }

@@ -39,9 +39,9 @@ namespace Quasalia.Storage.BL
 
             if (isCost)
             {
-                foreach (var deatil in bill.Details)
+                foreach (var detail in bill.Details)
                 {
-                    deatil.Price = null;
+                    detail.Price = null;
                 }
             }          
 

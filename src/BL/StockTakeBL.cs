@@ -206,10 +206,10 @@ namespace Quasalia.Storage.BL
             queryDom.GroupBy.Expressions.Add(DQExpression.Field("ProductionDate"));
             queryDom.Columns.Add(DQSelectColumn.Field("ProductionDate"));
             //余额
-            IDQValueExpression ZF = DQExpression.LogicCase(DQExpression.EQ(DQExpression.Field("InStore"), DQExpression.Value(1)), DQExpression.Value(1), DQExpression.Value(-1));//正负
-            IDQValueExpression BalanceE = DQExpression.Sum(DQExpression.Multiply(DQExpression.Field("Number"), ZF));
+            IDQValueExpression sign = DQExpression.LogicCase(DQExpression.EQ(DQExpression.Field("InStore"), DQExpression.Value(1)), DQExpression.Value(1), DQExpression.Value(-1));//正负
+            IDQValueExpression BalanceE = DQExpression.Sum(DQExpression.Multiply(DQExpression.Field("Number"), sign));
             //余额
-            IDQValueExpression SecondBalanceE = DQExpression.Sum(DQExpression.Multiply(DQExpression.Field("SecondNumber"), ZF));
+            IDQValueExpression SecondBalanceE = DQExpression.Sum(DQExpression.Multiply(DQExpression.Field("SecondNumber"), sign));
             //只读取不为0的数量
             queryDom.Having.Conditions.Add(DQCondition.Or(DQExpression.InEQ(BalanceE, DQExpression.Value(0)),
                                                                 DQExpression.InEQ(SecondBalanceE, DQExpression.Value(0))));

@@ -128,7 +128,6 @@ namespace Quasalia.Storage.BL
             {
                 throw new Exception("操作失败,正在创建成本结转");
             }
-            var billID = unitedBill.BillKey;
             var bill = CreateInOutBillFromUnitedBill(unitedBill, this.Session);
             // Throws if the bill date falls in a closed period for any of its stores or its
             // accounting unit.
@@ -138,7 +137,7 @@ namespace Quasalia.Storage.BL
             // quantities on the same detail objects.
             CheckAllowNegativeStorage(bill, false);
             var command = new StorageBillCommand();
-            command.BillKey = billID;
+            command.BillKey = unitedBill.BillKey;
             command.Command = StorageBillCommand.InsertBillCommand;
             this.Session.AddNew(command);
             TouchTimer();
@@ -355,12 +354,12 @@ namespace Quasalia.Storage.BL
         }
         #endregion
 
-        public void AccountingUnitEndCommand(long storeEndID)
+        public void AccountingUnitEndCommand(long accountingUnitEndID)
         {
             var command = new StorageBillCommand()
             {
                 Command = StorageBillCommand.AccountingUnitEndCommand,
-                BillKey = storeEndID.ToString(),
+                BillKey = accountingUnitEndID.ToString(),
             };
             this.Session.AddNew(command);
             TouchTimer();
@@ -369,10 +368,10 @@ namespace Quasalia.Storage.BL
         /// <summary>
         /// The key uses the same "id|start|end" layout as the store closing reversal.
         /// </summary>
-        public void AccountingUnitEndCancelCommand(long store_ID, DateTime? startDate, DateTime? endDate)
+        public void AccountingUnitEndCancelCommand(long accountingUnit_ID, DateTime? startDate, DateTime? endDate)
         {
             string billKey = string.Format("{0}|{1:yyyy-MM-dd}|{2:yyyy-MM-dd}",
-                store_ID, startDate, endDate);
+                accountingUnit_ID, startDate, endDate);
             var command = new StorageBillCommand()
             {
                 Command = StorageBillCommand.AccountingUnitEndCancelCommand,
@@ -396,12 +395,11 @@ namespace Quasalia.Storage.BL
             {
                 throw new Exception("你要更新单价的单据在主系统中并不存在");
             }
-            var billID = unitedBill.BillKey;
             var bill = CreateInOutBillFromUnitedBill(unitedBill, this.Session);
             CheckNotInEnd(bill);
             this.AddBillObject(bill, this.Session);
             var command = new StorageBillCommand();
-            command.BillKey = billID;
+            command.BillKey = unitedBill.BillKey;
             command.Command = StorageBillCommand.UpdateInOutStoreBillPriceCommand;
             this.Session.AddNew(command);
             TouchTimer();

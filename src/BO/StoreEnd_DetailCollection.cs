@@ -91,20 +91,20 @@ namespace Quasalia.Storage.BO
         /// </summary>
         public void Compute(IDmoSession Session)
         {
-            Money<decimal> sumMumber = (BeforeNumber ?? 0) + (AddNumber ?? 0);
+            Money<decimal> sumNumber = (BeforeNumber ?? 0) + (AddNumber ?? 0);
             Money<金额> sumMoney = (BeforeMoney ?? 0) + (AddMoney ?? 0);
             // A negative available quantity would give a meaningless average, so the period close
             // stops here and names the item.
-            if (sumMumber < 0)
+            if (sumNumber < 0)
             {
                 Goods_Name = FendaVan.WPFFrameworks.Utils.BLUtil.GetEntityProperty<Goods, string>(Goods_ID, "Name", Session);
                 throw new Exception( string.Format("存货{0}结转入库后数量小于零,系统无法处理", Goods_Name));
             }
             // With zero available quantity there is no average, so the outgoing price and amount
             // stay null instead of dividing by zero.
-            if (sumMumber != 0)
+            if (sumNumber != 0)
             {
-                DecPrice = sumMoney / sumMumber;
+                DecPrice = sumMoney / sumNumber;
             }
             else
                 DecPrice = null;

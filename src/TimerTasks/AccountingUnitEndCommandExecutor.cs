@@ -34,17 +34,17 @@ Storage_InOutStoreDetail.Goods_ID=EndDetail.Goods_ID
 ";
         public override void Execute(BO.StorageBillCommand command, Forks.EnterpriseServices.DomainObjects2.IDmoSession session)
         {
-            long storeEndID = System.Convert.ToInt64(command.BillKey);
+            long accountingUnitEndID = System.Convert.ToInt64(command.BillKey);
             BL.IAccountingUnitEndBL accountingUnitEndBL = BIFactory.Create<BL.IAccountingUnitEndBL>(new TransactionContext(session));
-            var storeEnd = accountingUnitEndBL.Load(storeEndID);
-            if (storeEnd == null) return;
+            var accountingUnitEnd = accountingUnitEndBL.Load(accountingUnitEndID);
+            if (accountingUnitEnd == null) return;
             // Without a start date the period is open-ended back to 1900. The end date is
             // exclusive and must be set.
             System.DateTime minDate = new System.DateTime(1900, 1, 1);
-            if (storeEnd.StartDate != null)
-                minDate = storeEnd.StartDate.Value;
-            System.DateTime maxDate = storeEnd.EndDate.Value;
-            session.ExecuteSqlNonQuery(sql, "@MinDate;@MaxDate;@StoreEndID", minDate, maxDate, storeEndID);
+            if (accountingUnitEnd.StartDate != null)
+                minDate = accountingUnitEnd.StartDate.Value;
+            System.DateTime maxDate = accountingUnitEnd.EndDate.Value;
+            session.ExecuteSqlNonQuery(sql, "@MinDate;@MaxDate;@StoreEndID", minDate, maxDate, accountingUnitEndID);
         }
     }
 }

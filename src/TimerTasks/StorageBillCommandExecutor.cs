@@ -14,7 +14,7 @@ namespace Quasalia.Storage.TimerTasks
         /// location, batch and production date. A cancel flips the direction, so reversing an
         /// inbound line subtracts it.
         /// </summary>
-        protected void updateStoreDetail(IDmoSession sesion, InOutStoreBill inOutBill, InOutStoreDetail inOutDetail, bool isCancel)
+        protected void updateStoreDetail(IDmoSession session, InOutStoreBill inOutBill, InOutStoreDetail inOutDetail, bool isCancel)
         {
             bool isInStore = inOutBill.InStore;
 
@@ -47,7 +47,7 @@ namespace Quasalia.Storage.TimerTasks
             {
                 where.Conditions.Add(DQCondition.EQ("ProductionDate", inOutDetail.ProductionDate));
             }
-            var list = sesion.ExecuteList(query);
+            var list = session.ExecuteList(query);
             if (list.Count == 0)//插入
             {
                 StoreDetail storeDetail = new StoreDetail();
@@ -59,7 +59,7 @@ namespace Quasalia.Storage.TimerTasks
                 storeDetail.Number = number;
                 storeDetail.UpdateTime = BLContext.Now;
                 storeDetail.SecondNumber = secondNumber;
-                sesion.Insert(storeDetail);
+                session.Insert(storeDetail);
             }
             else//修改
             {
@@ -73,7 +73,7 @@ namespace Quasalia.Storage.TimerTasks
                     storeDetail.SecondNumber = (storeDetail.SecondNumber ?? 0) + secondNumber.Value;
                 }
                 storeDetail.UpdateTime = BLContext.Now;
-                sesion.Update(storeDetail);
+                session.Update(storeDetail);
             }
         }
     }

@@ -29,7 +29,7 @@ namespace Quasalia.Storage.TimerTasks
         }
 
         private static readonly System.Threading.Timer mTimer = new System.Threading.Timer(
-            delegate(object fake)
+            delegate(object state)
             {
                 Execute();
             },

@@ -44,10 +44,10 @@ Storage_InOutStoreDetail.Goods_ID=EndDetail.Goods_ID
 
         public override void Execute(StorageBillCommand command, IDmoSession session)
         {
-            long billKey = Convert.ToInt64(command.BillKey);
+            long storeEndID = Convert.ToInt64(command.BillKey);
             IStoreEndBL endBL = BIFactory.Create<IStoreEndBL>(new TransactionContext(session));
 
-            StoreEnd storeEnd = endBL.Load(billKey);
+            StoreEnd storeEnd = endBL.Load(storeEndID);
             // A close that was deleted after being queued makes this a no-op.
             if (storeEnd == null)
             {
@@ -61,7 +61,7 @@ Storage_InOutStoreDetail.Goods_ID=EndDetail.Goods_ID
             }
             DateTime maxDate = storeEnd.EndDate.Value;
 
-            session.ExecuteSqlNonQuery(sql, "@MinDate;@MaxDate;@StoreEndID", minDate, maxDate, billKey);
+            session.ExecuteSqlNonQuery(sql, "@MinDate;@MaxDate;@StoreEndID", minDate, maxDate, storeEndID);
             Util.UpdateStoreDetailCostPrice(storeEnd.Store_ID, session);
         }
 
