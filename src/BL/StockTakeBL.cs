@@ -102,7 +102,7 @@ namespace Quasalia.Storage.BL
                         detail.ProductionDate = (DateTime?)row["ProductionDate"];
                         detail.StoreNumber = (Money<decimal>)row["Balance"];
                         detail.SecondStoreNumber = (Money<decimal>?)row["SecondBalance"];
-                        detail.TakeNumber = (Money<decimal>)0;
+                        detail.TakeNumber = 0;
                         dmo.Details.Add(detail);
                     }
                 }
@@ -282,7 +282,7 @@ namespace Quasalia.Storage.BL
                 inOutStoreDetail.Number = (billDetail.Number.Value.Value);
                 if (billDetail.SecondNumber != null)
                 {
-                    inOutStoreDetail.SecondNumber = (Decimal)(billDetail.SecondNumber.Value.Value);
+                    inOutStoreDetail.SecondNumber = billDetail.SecondNumber.Value.Value;
                 }
             }
             StorageUtil.InsertInOutStoreBill(inOutStoreBill);

@@ -246,7 +246,7 @@ namespace Quasalia.Storage.BL
                 detail.Number = unitedDetail.Number;
                 if (unitedDetail.SecondNumber != null)
                 {
-                    detail.SecondNumber = (Forks.Utils.Money<decimal>)unitedDetail.SecondNumber.Value;
+                    detail.SecondNumber = unitedDetail.SecondNumber.Value;
                 }
                 detail.Price = unitedDetail.Price == null ? (Forks.Utils.Money<decimal>?)null : (Forks.Utils.Money<decimal>)unitedDetail.Price.GetValueOrDefault();
                 detail.ProductionDate = unitedDetail.ProductionDate;

@@ -28,7 +28,7 @@ namespace Quasalia.Storage.BLExports
             long? maxBillID = (long?)space["MaxBillID"];
             String system = (string)space["System"];
             
-            var storageBillCommand = BIFactory.Create<IStorageBillCommandBL>(new TransactionContext(((IDmoContext)context).Session));
+            var storageBillCommand = BIFactory.Create<IStorageBillCommandBL>(new TransactionContext(context.Session));
             storageBillCommand.BatchRemoveCommand(system, dmoType, minBillID, maxBillID);
         }
 

@@ -27,7 +27,7 @@ namespace Quasalia.Storage.BLExports
         {
             var billKey = (String)space["BillKey"];
 
-            var result = Util.ExistInOutStoreBill(billKey, ((IDmoContext)context).Session);
+            var result = Util.ExistInOutStoreBill(billKey, context.Session);
             space.Add("Result", result);
         }
 
