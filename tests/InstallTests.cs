@@ -65,6 +65,7 @@ namespace Quasalia.Storage.Tests
                 Assert.Contains("\"Goods_Name\":\"螺丝\"", answers.Last());
                 Assert.Contains("\"Number\":10", answers.Last());
 
+                Thread.Sleep(1000); // a tick that was running when the host stopped the timer still finishes
                 db.Export("InsertInOutStoreBill", "UnitedBill", TestDb.Bill("ERP-2", true, "2026-01-11", 101, 201, 1, 1m));
                 Thread.Sleep(1500);
                 Assert.Single(db.List<StorageBillCommand>());
